@@ -204,6 +204,51 @@ namespace MSSSage50c
         }
 
         /// <summary>
+        /// Starts the ERP API on the company sEmpresa: creates the settings of each layer, registers
+        /// the handlers on the ERP's events and raises APIStarted.
+        /// </summary>
+        public static bool pInitAPI(string sEmpresa, out string sMsg)
+        {
+            sMsg = "";
+
+            try
+            {
+                sys_manager = new S50cSys18.SystemManager();
+                if (!sys_manager.OpenCompany(sEmpresa))
+                {
+                    throw new Exception(String.Format("Não foi possível abrir a empresa {0}!", sEmpresa));
+                }
+
+                system_settings = new S50cSys18.GlobalSettings();
+                data_settings = new S50cData18.GlobalSettings();
+                core_settings = new S50cCore18.GlobalSettings();
+                dl_settings = new S50cDL18.GlobalSettings();
+                print_settings = new S50cPrint18.GlobalSettings();
+                bl_settings = new S50cBL18.GlobalSettings();
+                parametos = system_settings.SystemSettings;
+
+                dataManagerEvents = new S50cData18.DataManagerEventsClass();
+                dataManagerEvents.__DataManagerEvents_Event_Message += DataManagerEvents___DataManagerEvents_Event_Message;
+                dataManagerEvents.__DataManagerEvents_Event_WarningMessage += DataManagerEvents___DataManagerEvents_Event_WarningMessage;
+                dataManagerEvents.__DataManagerEvents_Event_WarningError += DataManagerEvents___DataManagerEvents_Event_WarningError;
+
+                apiStarted = true;
+
+                if (APIStarted != null)
+                {
+                    APIStarted(null, null);
+                }
+            }
+            catch (Exception erro)
+            {
+                sMsg = erro.Message;
+                return false;
+            }
+
+            return true;
+        }
+
+        /// <summary>
         /// Settings are disposed business layer first and system settings last. Data connections
         /// are closed before the data settings object is released. APIStopped fires only if the API
         /// had been started.
@@ -258,6 +303,9 @@ namespace MSSSage50c
                 {
                     sys_manager = null;
                 }
+
+                parametos = null;
+                dataManagerEvents = null;
 
                 apiStarted = false;
 
