@@ -1543,18 +1543,8 @@ namespace MSSSage50c
                             {
                                 item_trans_detail.UnitOfSaleID = item.GetDefaultUnitForTransaction(S50cSys18.DocumentTypeEnum.srpStockCategory);
                             }
-                            // The quantity is set several times in a row. The DCLUND/DCLUN2 branch
-                            // below always writes DCLQT2 last, so the value from DCLQTM for DCLTCL
-                            // = "Q" is overwritten.
                             item_trans_detail.Quantity = MSSDUtils.cConversions.sysStringToDouble(dtLinha["DCLQT2"].ToString());
 
-
-                            //se for preco/quantidade tem que ir o valor do campo DVQTM e nao o valor DVQT2
-
-                            if (dtLinha["DCLTCL"].ToString() == "Q")
-                            {
-                                item_trans_detail.Quantity = MSSDUtils.cConversions.sysStringToDouble(dtLinha["DCLQTM"].ToString());
-                            }
 
 
                             // When the sale unit equals the second unit, Units comes straight from
@@ -1578,6 +1568,13 @@ namespace MSSSage50c
 
                                 item_trans_detail.Quantity = MSSDUtils.cConversions.sysStringToDouble(dtLinha["DCLQT2"].ToString());
                                 item_trans_detail.Units = item_trans_detail.Quantity / item.UnitConversion;
+                            }
+
+                            //se for preco/quantidade tem que ir o valor do campo DVQTM e nao o valor DVQT2
+
+                            if (dtLinha["DCLTCL"].ToString() == "Q")
+                            {
+                                item_trans_detail.Quantity = MSSDUtils.cConversions.sysStringToDouble(dtLinha["DCLQTM"].ToString());
                             }
 
                             // PackQuantity is Quantity / Units and StockUnits is Quantity /
