@@ -1653,7 +1653,7 @@ namespace MSSSage50c
 
                 dsnlista.Add(dsn);
 
-                dl_settings.DSOCache.DocumentSeriesProvider.SaveDocSeriesNumberList(dsnlista, dtDCC["DCCTPD"].ToString(), dtDCC["DCCTPD"].ToString());
+                dl_settings.DSOCache.DocumentSeriesProvider.SaveDocSeriesNumberList(dsnlista, dtDCC["DCCTPD"].ToString(), dtDCC["DCCSER"].ToString());
 
                 if (transactionError)
                 {
