@@ -1,4 +1,4 @@
-// Exemplo: faz o papel do driver de sincronização do MSS. Cria a base de dados do MSS, arranca a API
+// Exemplo: faz o papel do driver de sincronização do sistema de vendas. Cria a base de dados, arranca a API
 // do ERP (o substituto em stubs/), preenche a empresa e chama cada trabalho do cSage50c.
 using Microsoft.Data.Sqlite;
 using MSSSage50c;
@@ -13,14 +13,14 @@ namespace MSSSage50cExample
     public class Program
     {
         const string sVersao = "1";
-        const string CLI = "COD NOM MOR LOC CPT NCT IVA TPC ACL PLA RES PRC TEL TLM FAX ZON CVD EML OBS TDC CT2 DDV DTC PAI UT1";
+        public const string CLI = "COD NOM MOR LOC CPT NCT IVA TPC ACL PLA RES PRC TEL TLM FAX ZON CVD EML OBS TDC CT2 DDV DTC PAI UT1";
 
         public static void Main()
         {
             string sMsg = "";
             string ACL = MSSDUtils.cStrings.sMSSSEPACL.ToString();
 
-            // 1. base de dados do MSS nova, a partir do esquema
+            // 1. base de dados nova, a partir do esquema
             MSSDatabase.cDatabase.sDatabasePath = Path.Combine(Path.GetTempPath(), "MSSExemplo.db");
             File.Delete(MSSDatabase.cDatabase.sDatabasePath);
             Executa(File.ReadAllText(Path.Combine(AppContext.BaseDirectory, "MSSSchema.sql")));
@@ -128,8 +128,8 @@ namespace MSSSage50cExample
             Console.WriteLine("{0}: {1}", sTrabalho, bOk ? "ok" : sMsg);
         }
 
-        /* Tabela do MSS com as colunas de prefixo sNome e estes sufixos */
-        static DataTable Tabela(string sNome, string sSufixos)
+        /* Tabela do sistema de vendas com as colunas de prefixo sNome e estes sufixos */
+        public static DataTable Tabela(string sNome, string sSufixos)
         {
             DataTable dt = new DataTable(sNome);
             foreach (string sSufixo in sSufixos.Split(' '))
@@ -140,7 +140,7 @@ namespace MSSSage50cExample
         }
 
         /* Acrescenta à tabela uma linha com os pares coluna, valor; as outras colunas ficam vazias */
-        static DataRow Linha(DataTable dt, params string[] aPares)
+        public static DataRow Linha(DataTable dt, params string[] aPares)
         {
             DataRow dr = dt.NewRow();
             for (int i = 0; i < aPares.Length; i += 2)
@@ -151,7 +151,7 @@ namespace MSSSage50cExample
             return dr;
         }
 
-        static void Executa(string sSql, params string[] aParametros)
+        public static void Executa(string sSql, params string[] aParametros)
         {
             using (SqliteConnection conn = new SqliteConnection("Data Source=" + MSSDatabase.cDatabase.sDatabasePath))
             {

@@ -1,4 +1,4 @@
--- Base de dados do MSS: só as tabelas que o MSSSage50c lê.
+-- Base de dados do sistema de vendas: só as tabelas que o MSSSage50c lê.
 
 -- Parâmetros (CFGS50CCoin, CFGPosto, CFGIVAInc, CFGChangeQuote, CFGS50CProprityLot)
 CREATE TABLE MSPAR (PARCOD TEXT PRIMARY KEY, PARVAL TEXT NOT NULL DEFAULT '');

@@ -12,14 +12,14 @@ namespace MSSDriver
         private static DataTable dtFieldMaps = null;
         private static string sFieldMapsLoaded = "";
 
-        /* Definição do documento do MSS (com DOCDirection) */
+        /* Definição do documento (com DOCDirection) */
         public static DataRow pGetDocumentByMSSCode(string sDocCode, out string sMsg)
         {
             DataTable dtDoc = cDatabase.BO_RunQryWithResult("SELECT * FROM MSDOC WHERE DOCCOD = @DOCCOD", out sMsg, new SqliteParameter("@DOCCOD", sDocCode));
 
             if ((dtDoc == null) || (dtDoc.Rows.Count == 0))
             {
-                sMsg = String.Format("O documento {0} não está definido no MSS! {1}", sDocCode, sMsg);
+                sMsg = String.Format("O documento {0} não está definido! {1}", sDocCode, sMsg);
                 return null;
             }
             return dtDoc.Rows[0];
