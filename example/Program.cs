@@ -26,7 +26,7 @@ namespace MSSSage50cExample
             Executa(File.ReadAllText(Path.Combine(AppContext.BaseDirectory, "MSSSchema.sql")));
             Executa("INSERT INTO MSPAR VALUES ('CFGS50CCoin', 'EUR'), ('CFGIVAInc', '0'), ('CFGS50CProprityLot', 'LOTE')");
             Executa("INSERT INTO MSDOC VALUES ('GT', 0)");
-            Executa("INSERT INTO MSUSR (USRCOD, USRACL, USRS50CCodZona, USRS50CCodCaixa) VALUES ('1', @acl, '1', 'CX1')", "@acl", "" + ACL + ACL + "2" + ACL + "1");
+            Executa("INSERT INTO MSUSR (USRCOD, USRS50CCodZona) VALUES ('1', '1')");
             Executa("INSERT INTO MSFMAP VALUES (@v, 'YourWorkShop', 'CLI', 'UT1', 'S', 'Customer.Segmento'), (@v, 'YourWorkShop', 'DCC', 'UT1', 'S', 'Documents.Projeto')", "@v", sVersao);
             DataRow drVendedor = MSSDatabase.cDatabase.BO_RunQryWithResult("SELECT * FROM MSUSR", out sMsg).Rows[0];
 
@@ -64,17 +64,14 @@ namespace MSSSage50cExample
                 "CLIIVA", "1", "CLITPC", "V", "CLIACL", "9" + ACL + ACL + ACL + "S" + ACL + ACL + ACL + ACL + ACL + ACL + "1", "CLIZON", "1", "CLICVD", "1",
                 "CLIPAI", "PT", "CLIDTC", "20261214", "CLIUT1", "Retalho" };
             Mostra("pCliente (novo)", cSage50c.pCliente(Linha(dtCLI, aCliente), drVendedor, sVersao, out sMsg), sMsg);
-            Linha(dtCLI, aCliente)["CLINOM"] = "Cliente Alterado";
+            Com(Linha(dtCLI, aCliente), "CLINOM", "Cliente Alterado", "CLIUT1", "Grossista");
             Mostra("pCliente (alterado)", cSage50c.pCliente(dtCLI.Rows[1], drVendedor, sVersao, out sMsg), sMsg);
             Customer cliente = erp.CustomerProvider.GetCustomer(1, false, true, "", false);
             Console.WriteLine("  ERP: cliente {0} '{1}', Segmento = {2}", cliente.CustomerID, cliente.OrganizationName, cliente.PartyInfo.ExtraFields[1].TextAnswer);
-            Linha(dtCLI, aCliente)["CLIIVA"] = "";
+            Com(Linha(dtCLI, aCliente), "CLIIVA", "");
             Mostra("pCliente (sem regime de IVA)", cSage50c.pCliente(dtCLI.Rows[2], drVendedor, sVersao, out sMsg), sMsg);
 
-            DataRow drFornecedor = Linha(Tabela("CLI", CLI), aCliente);
-            drFornecedor["CLICOD"] = "F.42";
-            drFornecedor["CLINOM"] = "Fornecedor Exemplo";
-            drFornecedor["CLIUT1"] = "";
+            DataRow drFornecedor = Com(Linha(Tabela("CLI", CLI), aCliente), "CLICOD", "F.42", "CLINOM", "Fornecedor Exemplo", "CLIUT1", "");
             Mostra("pFornecedor (F.42)", cSage50c.pFornecedor(drFornecedor, drVendedor, sVersao, out sMsg), sMsg);
             Supplier fornecedor = erp.SupplierProvider.GetSupplier(42, false);
             Console.WriteLine("  ERP: fornecedor {0} '{1}', entidade {2}", fornecedor.SupplierID, fornecedor.OrganizationName, fornecedor.PartyID);
@@ -85,9 +82,7 @@ namespace MSSSage50cExample
             string[] aLinha = { "DCLEXR", "2026", "DCLTPD", "GT", "DCLSER", "2026", "DCLNDC", "7", "DCLLIN", "1", "DCLART", "A1", "DCLUND", "CX", "DCLUN2", "UN",
                 "DCLQT2", "12", "DCLQTD", "2", "DCLTXI", "23", "DCLPRU", "1.5" };
             Linha(dtDCL, aLinha);
-            DataRow drLinha2 = Linha(dtDCL, aLinha);
-            drLinha2["DCLLIN"] = "2";
-            drLinha2["DCLUND"] = "UN";
+            Com(Linha(dtDCL, aLinha), "DCLLIN", "2", "DCLUND", "UN");
             DataTable dtLotes = Tabela("DCT", "EXR TPD SER NDC LIN LOT DTL DVL QTD");
             Linha(dtLotes, "DCTEXR", "2026", "DCTTPD", "GT", "DCTSER", "2026", "DCTNDC", "7", "DCTLIN", "1", "DCTLOT", "L001", "DCTDVL", "20271231", "DCTQTD", "12");
             DataRow[] aDCL = { dtDCL.Rows[0], dtDCL.Rows[1] };
@@ -142,12 +137,18 @@ namespace MSSSage50cExample
         /* Acrescenta à tabela uma linha com os pares coluna, valor; as outras colunas ficam vazias */
         public static DataRow Linha(DataTable dt, params string[] aPares)
         {
-            DataRow dr = dt.NewRow();
+            DataRow dr = Com(dt.NewRow(), aPares);
+            dt.Rows.Add(dr);
+            return dr;
+        }
+
+        /* Muda na linha as colunas dos pares coluna, valor */
+        public static DataRow Com(DataRow dr, params string[] aPares)
+        {
             for (int i = 0; i < aPares.Length; i += 2)
             {
                 dr[aPares[i]] = aPares[i + 1];
             }
-            dt.Rows.Add(dr);
             return dr;
         }
 

@@ -87,26 +87,17 @@ namespace MSSSage50c.Tests
 
         protected static string Acl(params string[] campos) => string.Join(ACL, campos);
 
-        protected static DataRow Com(DataRow linha, string[] pares)
-        {
-            for (int i = 0; i < pares.Length; i += 2)
-            {
-                linha[pares[i]] = pares[i + 1];
-            }
-            return linha;
-        }
-
         // A valid CLI row (customer 1, salesman 1 in CLIACL field 10), with these columns changed.
-        protected static DataRow Cliente(params string[] pares) => Com(Program.Linha(Program.Tabela("CLI", Program.CLI + " UT2"),
+        protected static DataRow Cliente(params string[] pares) => Program.Com(Program.Linha(Program.Tabela("CLI", Program.CLI + " UT2"),
             "CLICOD", "1", "CLINOM", "Cliente", "CLIIVA", "1", "CLIACL", Acl("", "", "", "S", "", "", "", "", "", "1"), "CLIZON", "1", "CLICVD", "1",
             "CLIPAI", "PT", "CLIDTC", "20261214", "CLIUT1", "Retalho"), pares);
 
         // A valid DCC row: GT A/1, from warehouse 1 to warehouse 2.
-        protected static DataRow Documento(params string[] pares) => Com(Program.Linha(Program.Tabela("DCC", "TPD SER NDC ANU ACL DTA DTE HOR CLI PAI OBS LCE ARO ARD UT1"),
+        protected static DataRow Documento(params string[] pares) => Program.Com(Program.Linha(Program.Tabela("DCC", "TPD SER NDC ANU ACL DTA DTE HOR CLI PAI OBS LCE ARO ARD UT1"),
             "DCCTPD", "GT", "DCCSER", "A", "DCCNDC", "1", "DCCANU", "N", "DCCDTA", "20261214", "DCCHOR", "101500", "DCCARO", "1", "DCCARD", "2", "DCCUT1", "Obra"), pares);
 
         // A DCL line of GT A/1: 12 UN of A1 at 23% tax.
-        protected DataRow Linha(params string[] pares) => Com(Program.Linha(linhas, "DCLEXR", "2026", "DCLTPD", "GT", "DCLSER", "A", "DCLNDC", "1", "DCLLIN", "1",
+        protected DataRow Linha(params string[] pares) => Program.Com(Program.Linha(linhas, "DCLEXR", "2026", "DCLTPD", "GT", "DCLSER", "A", "DCLNDC", "1", "DCLLIN", "1",
             "DCLART", "A1", "DCLUND", "UN", "DCLUN2", "UN", "DCLQT2", "12", "DCLQTD", "12", "DCLTXI", "23", "DCLPRU", "2.5"), pares);
 
         protected DataRow Lote(string linha, string lote) => Program.Linha(lotes, "DCTEXR", "2026", "DCTTPD", "GT", "DCTSER", "A", "DCTNDC", "1", "DCTLIN", linha,
