@@ -75,8 +75,14 @@ namespace S50cBL18
         // Party type 0 is a customer.
         public bool CheckPartyID(double PartyID) => PartyType == 0 && SystemManager.Open.DSOCache.CustomerProvider.Customers.Exists(c => c.PartyID == PartyID);
 
+        // A line without quantity is refused through the events.
         public void AddDetail(ItemTransactionDetail Detail, ref bool p2)
         {
+            if (Detail.Quantity == 0)
+            {
+                DataManagerEventsClass.RaiseWarningError(String.Format("A linha {0} do artigo {1} não tem quantidade.", Detail.LineItemID, Detail.ItemID));
+                return;
+            }
             Transaction.Details.Add(Detail);
         }
 
