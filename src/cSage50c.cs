@@ -1371,6 +1371,10 @@ namespace MSSSage50c
                         stockTransConta.ExtraFieldList.Add(DocExtraInfo[((short)i)]);
                     }
                 }
+                else
+                {
+                    throw new Exception(sMsg);
+                }
 
                 /* loop para as linhas do documento de stock */
                 string strConfig = MSSDatabase.cDatabase.pGetParValue("CFGChangeQuote");
@@ -1956,8 +1960,6 @@ namespace MSSSage50c
             DataRow[] lote = null;
             DataRow row_lote = null;
 
-            transactionError = false;
-            stransactionError = "";
             try
             {
                 if (system_settings.SystemSettings.SystemInfo.UsePropertyItems && item.PropertyEnabled)

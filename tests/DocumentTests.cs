@@ -58,6 +58,19 @@ namespace MSSSage50c.Tests
         }
 
         [Fact]
+        public void ErrorsOfALineOrOfTheExtraFieldsFailTheDocument()
+        {
+            // the ERP refuses the first of two lines
+            Assert.False(Posta(Documento(), Linha("DCLQT2", "0"), Linha("DCLLIN", "2")));
+            Assert.Equal("A linha 1 do artigo A1 não tem quantidade.", msg);
+
+            Program.Executa("UPDATE MSFMAP SET FMDefValue = 'Inexistente' WHERE FMTable = 'DCC'");
+            Assert.False(Posta(Documento("DCCNDC", "2"), Linha("DCLNDC", "2")));
+            Assert.Equal("O campo extra Inexistente dos documentos não existe no ERP.", msg);
+            Assert.DoesNotContain(erp.StockTransactions, t => t.TransDocNumber == 2);
+        }
+
+        [Fact]
         public void VoidOfAPostedDocumentAndOfANewOne()
         {
             string motivo = Acl("", "", "", "", "", "", "", "", "", "", "Engano");
