@@ -506,9 +506,13 @@ namespace MSSSage50c
                     customer_party = cliente.PartyInfo;
                 }
 
-                // If processing the extra fields fails, null comes back. Reading Count then
-                // throws, and the failure surfaces through the catch below.
+                // If processing the extra fields fails, null comes back and its message is the
+                // failure reported through the catch below.
                 campos_extra = pProcessaCamposExtraCLIFORN(dtCLI, customer_party, "", sMSSVersion,out sMsg);
+                if (campos_extra == null)
+                {
+                    throw new Exception(sMsg);
+                }
                 for (int i = 1; i <= campos_extra.Count; i++)
                 {
                    customer_party.ExtraFields.Add(campos_extra[(short)i]); 
@@ -699,6 +703,10 @@ namespace MSSSage50c
                 }
 
                 campos_extra = pProcessaCamposExtraCLIFORN(dtCLI, supplier_party, codigo_fornecedor, sMSSVersion, out sMsg);
+                if (campos_extra == null)
+                {
+                    throw new Exception(sMsg);
+                }
                 for (int i = 1; i <= campos_extra.Count; i++)
                 {
                     supplier_party.ExtraFields.Add(campos_extra[(short)i]);
