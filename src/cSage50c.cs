@@ -546,7 +546,7 @@ namespace MSSSage50c
             long codfor = 0;
             string codigo_fornecedor = "";
             string infra_estrutura = "";
-            bool fornecedor_novo = false;
+            bool fornecedor_existe = false;
             CountryCode iso = new CountryCodeClass();
             Party supplier_party = new PartyClass();
             ExtraFieldList campos_extra = new ExtraFieldListClass();
@@ -582,11 +582,9 @@ namespace MSSSage50c
                     throw new Exception("O código do fornecedor tem de ser numérico!");
                 }
 
-                // Despite its name, fornecedor_novo is true when the supplier already exists. The
-                // Save call below therefore passes its negation as the is-new flag.
-                fornecedor_novo = dl_settings.DSOCache.SupplierProvider.SupplierExists(MSSDUtils.cConversions.sysStringToDouble(codigo_fornecedor));
+                fornecedor_existe = dl_settings.DSOCache.SupplierProvider.SupplierExists(MSSDUtils.cConversions.sysStringToDouble(codigo_fornecedor));
 
-                if (fornecedor_novo)
+                if (fornecedor_existe)
                 {
                     fornecedor = dl_settings.DSOCache.SupplierProvider.GetSupplier(MSSDUtils.cConversions.sysStringToDouble(codigo_fornecedor), false);
                 }
@@ -697,7 +695,7 @@ namespace MSSSage50c
                     fornecedor.TaxablePersonType = TaxablePersonTypeEnum.tptCompany;
                 }
                 
-                if (fornecedor_novo)
+                if (fornecedor_existe)
                 {
                     supplier_party = fornecedor.PartyInfo;
                 }
@@ -718,7 +716,7 @@ namespace MSSSage50c
                 }
 
 
-                dl_settings.DSOCache.SupplierProvider.Save(fornecedor, fornecedor.SupplierID, !fornecedor_novo);
+                dl_settings.DSOCache.SupplierProvider.Save(fornecedor, fornecedor.SupplierID, !fornecedor_existe);
 
                 if (transactionError)
                 {
