@@ -1208,14 +1208,14 @@ namespace MSSSage50c
                 }
 
                 S50cDL18.DSOStockTransaction DSOPurchasesTransaction = new S50cDL18.DSOStockTransactionClass();
-                S50cBL18.BSOStockTransaction bso_item_transation = new S50cBL18.BSOStockTransactionClass();
-                bso_item_transation.PermissionsType = S50cSys18.FrontOfficePermissionEnum.moNone;
-                bso_item_transation.Transaction.TransBehavior = TransBehaviorEnum.tbFinal;
-                bso_item_transation.InitNewTransaction(dtDCC["DCCTPD"].ToString(), dtDCC["DCCSER"].ToString());
+                S50cBL18.BSOStockTransaction bso_stock_transaction = new S50cBL18.BSOStockTransactionClass();
+                bso_stock_transaction.PermissionsType = S50cSys18.FrontOfficePermissionEnum.moNone;
+                bso_stock_transaction.Transaction.TransBehavior = TransBehaviorEnum.tbFinal;
+                bso_stock_transaction.InitNewTransaction(dtDCC["DCCTPD"].ToString(), dtDCC["DCCSER"].ToString());
               
                 if (MSSDUtils.cConversions.sysStringToDouble(dtDCC["DCCNDC"].ToString()) > 0)
                 {
-                    bso_item_transation.Transaction.TransDocNumber = MSSDUtils.cConversions.sysStringToDouble(dtDCC["DCCNDC"].ToString());
+                    bso_stock_transaction.Transaction.TransDocNumber = MSSDUtils.cConversions.sysStringToDouble(dtDCC["DCCNDC"].ToString());
                 }
                 else
                 {
@@ -1226,7 +1226,7 @@ namespace MSSSage50c
                 // Loading succeeds only if this type, series and number already exist in the ERP.
                 // An existing document that is not voided (DCCANU = "N") counts as already
                 // integrated and is refused, so a repeated run cannot post it twice.
-                if (bso_item_transation.LoadStockTransaction(docType, dtDCC["DCCSER"].ToString(), dtDCC["DCCTPD"].ToString(), MSSDUtils.cConversions.sysStringToDouble(dtDCC["DCCNDC"].ToString())))
+                if (bso_stock_transaction.LoadStockTransaction(docType, dtDCC["DCCSER"].ToString(), dtDCC["DCCTPD"].ToString(), MSSDUtils.cConversions.sysStringToDouble(dtDCC["DCCNDC"].ToString())))
                 {
                     if (dtDCC["DCCANU"].ToString()=="N")
                     {
@@ -1238,25 +1238,25 @@ namespace MSSSage50c
                 // DCCANU = "S", it is voided in place and the method returns at once, without
                 // building lines. A voided document that does not yet exist falls through: it is
                 // created first and then voided at the end of the method.
-                if (bso_item_transation.LoadStockTransaction(docType, dtDCC["DCCSER"].ToString(), dtDCC["DCCTPD"].ToString(), MSSDUtils.cConversions.sysStringToDouble(dtDCC["DCCNDC"].ToString())))
+                if (bso_stock_transaction.LoadStockTransaction(docType, dtDCC["DCCSER"].ToString(), dtDCC["DCCTPD"].ToString(), MSSDUtils.cConversions.sysStringToDouble(dtDCC["DCCNDC"].ToString())))
                 {
                     if (dtDCC["DCCANU"].ToString()=="S")
                     {
-                        bso_item_transation.Transaction.VoidMotive = MSSDUtils.cStrings.sysExtractString(dtDCC["DCCACL"].ToString(), 11, MSSDUtils.cStrings.sMSSSEPACL).Replace(Convert.ToString(MSSDUtils.cStrings.sMSSETX), "");
-                        if (!bso_item_transation.DeleteStockTransaction() )
+                        bso_stock_transaction.Transaction.VoidMotive = MSSDUtils.cStrings.sysExtractString(dtDCC["DCCACL"].ToString(), 11, MSSDUtils.cStrings.sMSSSEPACL).Replace(Convert.ToString(MSSDUtils.cStrings.sMSSETX), "");
+                        if (!bso_stock_transaction.DeleteStockTransaction() )
                         {
                             throw new Exception(String.Format("Não foi possível anular o documento de stock {0} da série {1} número {2}", dtDCC["DCCTPD"].ToString(), dtDCC["DCCSER"].ToString(), dtDCC["DCCNDC"].ToString()));
                         }
 
                         // The method returns before the series number is registered, so a void
                         // needs no numbering update.
-                        bso_item_transation = null;
+                        bso_stock_transaction = null;
 
                         return true;
                     }
                 }
 
-                S50cBL18.BSOCommonTransaction BSOCommonTrans = bso_item_transation.BSOCommonTransaction;
+                S50cBL18.BSOCommonTransaction BSOCommonTrans = bso_stock_transaction.BSOCommonTransaction;
 
               
                 // CFGIVAInc = "1" makes both the business object and its common transaction
@@ -1264,35 +1264,35 @@ namespace MSSSage50c
                 // UnitPrice, so the two flags must stay in agreement.
                 if (MSSDatabase.cDatabase.pGetParValue("CFGIVAInc")=="1")
                 {
-                    bso_item_transation.TransactionTaxIncluded = true;
+                    bso_stock_transaction.TransactionTaxIncluded = true;
                     BSOCommonTrans.TransactionTaxIncluded = true;
                 }
                 else
                 {
-                    bso_item_transation.TransactionTaxIncluded = false;
+                    bso_stock_transaction.TransactionTaxIncluded = false;
                     BSOCommonTrans.TransactionTaxIncluded = false;
                 }
 
                 
                 BSOCommonTrans.TransactionType = S50cSys18.DocumentTypeEnum.srpStockCategory;
                
-                bso_item_transation.Transaction.TransDocType = S50cSys18.DocumentTypeEnum.srpStockCategory;
+                bso_stock_transaction.Transaction.TransDocType = S50cSys18.DocumentTypeEnum.srpStockCategory;
               
-                bso_item_transation.createDate = MSSDUtils.cConversions.sysMSSDateToDateTime(dtDCC["DCCDTA"].ToString());
+                bso_stock_transaction.createDate = MSSDUtils.cConversions.sysMSSDateToDateTime(dtDCC["DCCDTA"].ToString());
                 if (dtDCC["DCCDTE"].ToString() != "")
                 {
-                    bso_item_transation.ActualDeliveryDate = MSSDUtils.cConversions.sysMSSDateToDateTime(dtDCC["DCCDTE"].ToString());
+                    bso_stock_transaction.ActualDeliveryDate = MSSDUtils.cConversions.sysMSSDateToDateTime(dtDCC["DCCDTE"].ToString());
                 }
                 else
                 {
-                    bso_item_transation.ActualDeliveryDate = MSSDUtils.cConversions.sysMSSDateToDateTime(dtDCC["DCCDTA"].ToString());
+                    bso_stock_transaction.ActualDeliveryDate = MSSDUtils.cConversions.sysMSSDateToDateTime(dtDCC["DCCDTA"].ToString());
 
                 }
                
                 // DCCHOR must be exactly six digits in HHmmss form, for example "143005". Any
                 // other shape throws a FormatException, and the whole document is reported as
                 // failed.
-                bso_item_transation.CreateTime = DateTime.ParseExact(dtDCC["DCCHOR"].ToString(), "HHmmss", System.Globalization.CultureInfo.InvariantCulture);
+                bso_stock_transaction.CreateTime = DateTime.ParseExact(dtDCC["DCCHOR"].ToString(), "HHmmss", System.Globalization.CultureInfo.InvariantCulture);
 
               
                 // A document with a customer takes its zone from that customer. A document without
@@ -1307,11 +1307,11 @@ namespace MSSSage50c
                     }
                     zona = dl_settings.DSOCache.ZoneProvider.GetZone(cliente.ZoneID);
 
-                    bso_item_transation.PartyType = 0;
+                    bso_stock_transaction.PartyType = 0;
 
-                    if (bso_item_transation.CheckPartyID(MSSDUtils.cConversions.sysStringToDouble((cliente.PartyID.ToString()))))
+                    if (bso_stock_transaction.CheckPartyID(MSSDUtils.cConversions.sysStringToDouble((cliente.PartyID.ToString()))))
                     {
-                        bso_item_transation.PartyID = MSSDUtils.cConversions.sysStringToDouble((cliente.PartyID.ToString()));
+                        bso_stock_transaction.PartyID = MSSDUtils.cConversions.sysStringToDouble((cliente.PartyID.ToString()));
                     }
                 }
                 else
@@ -1355,21 +1355,21 @@ namespace MSSSage50c
                 {
                     throw new Exception("O parâmetro da moeda não foi preenchido corretamente!");
                 }
-                bso_item_transation.BaseCurrency = MSSDatabase.cDatabase.pGetParValue("CFGS50CCoin");
+                bso_stock_transaction.BaseCurrency = MSSDatabase.cDatabase.pGetParValue("CFGS50CCoin");
                 currencyDefinition = dl_settings.DSOCache.CurrencyProvider.GetCurrency(MSSDatabase.cDatabase.pGetParValue("CFGS50CCoin"), "");
                 // The base currency comes from the CFGS50CCoin parameter, and its buy exchange
                 // rate is copied from the ERP currency definition.
-                bso_item_transation.BaseCurrencyExchange = currencyDefinition.BuyExchange;
+                bso_stock_transaction.BaseCurrencyExchange = currencyDefinition.BuyExchange;
 
          
 
-                bso_item_transation.Transaction.Comments = dtDCC["DCCOBS"].ToString();
+                bso_stock_transaction.Transaction.Comments = dtDCC["DCCOBS"].ToString();
 
-                bso_item_transation.Transaction.PartyAddressID = (short)MSSDUtils.cConversions.sysStringToInt(dtDCC["DCCLCE"].ToString());
+                bso_stock_transaction.Transaction.PartyAddressID = (short)MSSDUtils.cConversions.sysStringToInt(dtDCC["DCCLCE"].ToString());
 
-                StockTransaction stockTransConta = bso_item_transation.Transaction;
+                StockTransaction stockTransConta = bso_stock_transaction.Transaction;
 
-                ExtraFieldList DocExtraInfo = pProcessaCamposExtraDocs(dtDCC, "DCC", sMSSVersion,ref bso_item_transation, out sMsg);
+                ExtraFieldList DocExtraInfo = pProcessaCamposExtraDocs(dtDCC, "DCC", sMSSVersion,ref bso_stock_transaction, out sMsg);
                 if ( DocExtraInfo != null )
                 {
                     for (int i = 1; i <= DocExtraInfo.Count; i++)
@@ -1618,7 +1618,7 @@ namespace MSSSage50c
                         }
 
 
-                        if (bso_item_transation.TransactionTaxIncluded)
+                        if (bso_stock_transaction.TransactionTaxIncluded)
                         {
                             item_trans_detail.TaxIncludedPrice = MSSDUtils.cConversions.sysStringToDouble(dtLinha["DCLPRU"].ToString());
                         }
@@ -1634,7 +1634,7 @@ namespace MSSSage50c
                         item_trans_detail = processa_lotes(item_trans_detail, item, dtLinha, dtLotes, out sMsg);
 
 
-                        bso_item_transation.AddDetail(item_trans_detail, ref bMsg);
+                        bso_stock_transaction.AddDetail(item_trans_detail, ref bMsg);
 
                         item = null;
                 }
@@ -1642,12 +1642,12 @@ namespace MSSSage50c
                 // A failed validation only stops the save when an event handler has recorded a
                 // message. Otherwise execution goes on to SaveDocumentEx, which reports its own
                 // failure.
-                if (!bso_item_transation.ValidateForSave() && stransactionError != "")
+                if (!bso_stock_transaction.ValidateForSave() && stransactionError != "")
                 {
                     throw new Exception(String.Format("Erro ao validar o documento {0} da série {1} número {2}, erro: {3}", dtDCC["DCCTPD"].ToString(), dtDCC["DCCSER"].ToString(), dtDCC["DCCNDC"].ToString(),stransactionError));
                 }
 
-                if (!bso_item_transation.SaveDocumentEx(true, ref bProcessado))
+                if (!bso_stock_transaction.SaveDocumentEx(true, ref bProcessado))
                 {
                     throw new Exception(String.Format("Erro ao gravar o documento {0} {1} {2}", dtDCC["DCCTPD"].ToString(), dtDCC["DCCSER"].ToString(), dtDCC["DCCNDC"].ToString()));
                 }
@@ -1674,10 +1674,10 @@ namespace MSSSage50c
                 /* verificar anulado */
                 if (dtDCC["DCCANU"].ToString() == "S")
                 {
-                    if (bso_item_transation.LoadStockTransaction(docType, dtDCC["DCCSER"].ToString(), dtDCC["DCCTPD"].ToString(), MSSDUtils.cConversions.sysStringToDouble(dtDCC["DCCNDC"].ToString())))
+                    if (bso_stock_transaction.LoadStockTransaction(docType, dtDCC["DCCSER"].ToString(), dtDCC["DCCTPD"].ToString(), MSSDUtils.cConversions.sysStringToDouble(dtDCC["DCCNDC"].ToString())))
                     {
-                        bso_item_transation.Transaction.VoidMotive = MSSDUtils.cStrings.sysExtractString(dtDCC["DCCACL"].ToString(), 11, MSSDUtils.cStrings.sMSSSEPACL).Replace(Convert.ToString(MSSDUtils.cStrings.sMSSETX), "");
-                        if (!bso_item_transation.DeleteStockTransaction())
+                        bso_stock_transaction.Transaction.VoidMotive = MSSDUtils.cStrings.sysExtractString(dtDCC["DCCACL"].ToString(), 11, MSSDUtils.cStrings.sMSSSEPACL).Replace(Convert.ToString(MSSDUtils.cStrings.sMSSETX), "");
+                        if (!bso_stock_transaction.DeleteStockTransaction())
                         {
                             throw new Exception(String.Format("Não foi possível anular o documento de stock {0} da série {1} número {2}", dtDCC["DCCTPD"].ToString(), dtDCC["DCCSER"].ToString(), dtDCC["DCCNDC"].ToString()));
                         }
