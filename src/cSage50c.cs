@@ -1200,14 +1200,12 @@ namespace MSSSage50c
                     system_settings.SystemSettings.WorkstationInfo.WorkstationID = (short)MSSDUtils.cConversions.sysStringToInt(MSSDatabase.cDatabase.pGetParValue("CFGPosto"));
                 }
 
-                S50cSys18.DocumentTypeEnum docType = S50cSys18.DocumentTypeEnum.srpStockCategory;
-                docType = doc.TransDocType;
+                S50cSys18.DocumentTypeEnum docType = doc.TransDocType;
                 if (doc.TransDocType != S50cSys18.DocumentTypeEnum.srpStockCategory)
                 {
                     throw new Exception(String.Format("O documento {0} não é de stock", dtDCC["DCCTPD"].ToString()));
                 }
 
-                S50cDL18.DSOStockTransaction DSOPurchasesTransaction = new S50cDL18.DSOStockTransactionClass();
                 S50cBL18.BSOStockTransaction bso_stock_transaction = new S50cBL18.BSOStockTransactionClass();
                 bso_stock_transaction.PermissionsType = S50cSys18.FrontOfficePermissionEnum.moNone;
                 bso_stock_transaction.Transaction.TransBehavior = TransBehaviorEnum.tbFinal;

@@ -205,8 +205,4 @@ namespace S50cDL18
         // The till's sessions opened by that date and not yet closed.
         public TillSession[] GetOpenedTillSessions(string TillID, DateTime Date) => TillSessions.FindAll(s => s.TillID == TillID && !s.Closed && s.OpeningDate <= Date).ToArray();
     }
-
-    public class DSOStockTransaction { }
-
-    public class DSOStockTransactionClass : DSOStockTransaction { }
 }
