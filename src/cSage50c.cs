@@ -74,7 +74,7 @@ namespace MSSSage50c
         {
             get
             {
-                return dl_settings.DSOCache as S50cDL18.DSOFactory;
+                return dl_settings.DSOCache;
             }
         }
 
@@ -373,7 +373,7 @@ namespace MSSSage50c
                 }
 
                 DSOSalesman provider = dl_settings.DSOCache.SalesmanProvider;
-                double salesmanId = MSSDUtils.cConversions.sysStringToDouble(MSSDUtils.cStrings.sysExtractString(dtCLI["CLIACL"].ToString(), 10, MSSDUtils.cStrings.sMSSSEPACL).Replace(Convert.ToString(MSSDUtils.cStrings.sMSSETX), "").ToString());
+                double salesmanId = MSSDUtils.cConversions.sysStringToDouble(MSSDUtils.cStrings.sysExtractString(dtCLI["CLIACL"].ToString(), 10, MSSDUtils.cStrings.sMSSSEPACL).Replace(Convert.ToString(MSSDUtils.cStrings.sMSSETX), ""));
                 string initials = "";
                 SalesmanIDTypeEnum defaultSalesmanType = SalesmanIDTypeEnum.srpSalesmanIdTypeNumber;
                 // The salesman from CLIACL field 10 must exist in the ERP even for existing
@@ -1307,9 +1307,9 @@ namespace MSSSage50c
 
                     bso_stock_transaction.PartyType = 0;
 
-                    if (bso_stock_transaction.CheckPartyID(MSSDUtils.cConversions.sysStringToDouble((cliente.PartyID.ToString()))))
+                    if (bso_stock_transaction.CheckPartyID(cliente.PartyID))
                     {
-                        bso_stock_transaction.PartyID = MSSDUtils.cConversions.sysStringToDouble((cliente.PartyID.ToString()));
+                        bso_stock_transaction.PartyID = cliente.PartyID;
                     }
                 }
                 else
